@@ -43,6 +43,19 @@ public class AmmoInjectorTests
             : new IncidentWorker_VehicleRaidConfigurable().SpawnearVehiculo(def, new Map(), cell);
     }
 
+    private static VehiclePawn SpawnBulldogWithoutCombatExtended()
+    {
+        ModsConfig.ActiveModIds.Remove(CombatExtended);
+        try
+        {
+            return Spawn(nameof(RaidStrategyWorker_VehicleRaid), "VVE_Bulldog");
+        }
+        finally
+        {
+            ModsConfig.ActiveModIds.Add(CombatExtended);
+        }
+    }
+
     /// <summary>Checks that exactly one of the types arrived, with a total count in the range.</summary>
     private static void AssertOneType(IEnumerable<Thing> stacks, string[] types, int min, int max)
     {
@@ -78,16 +91,7 @@ public class AmmoInjectorTests
     public void NoAmmoWithoutCombatExtendedOrForADefTheTableLacks()
     {
         Assert.Empty(Spawn(nameof(RaidStrategyWorker_VehicleRaid), "VVE_Unknown").inventory.innerContainer);
-
-        ModsConfig.ActiveModIds.Remove(CombatExtended);
-        try
-        {
-            Assert.Empty(Spawn(nameof(RaidStrategyWorker_VehicleRaid), "VVE_Bulldog").inventory.innerContainer);
-        }
-        finally
-        {
-            ModsConfig.ActiveModIds.Add(CombatExtended);
-        }
+        Assert.Empty(SpawnBulldogWithoutCombatExtended().inventory.innerContainer);
     }
 
     [Fact]
@@ -103,16 +107,7 @@ public class AmmoInjectorTests
     [Fact]
     public void RefusedStacksLieOnTheMapBesideTheVehicle()
     {
-        ModsConfig.ActiveModIds.Remove(CombatExtended);
-        VehiclePawn vehicle;
-        try
-        {
-            vehicle = Spawn(nameof(RaidStrategyWorker_VehicleRaid), "VVE_Bulldog");
-        }
-        finally
-        {
-            ModsConfig.ActiveModIds.Add(CombatExtended);
-        }
+        var vehicle = SpawnBulldogWithoutCombatExtended();
         vehicle.inventory.innerContainer.maxStacks = 1;
 
         AmmoInjector.PostfixVehicleSpawner(vehicle);
