@@ -187,7 +187,7 @@ public static class AmmoInjector
 
         Harmony harmony = new Harmony("com.vveraid.ammoinjector");
 
-        var raidStrategyMethod = AccessTools.Method(typeof(RaidStrategyWorker_VehicleRaid), "SpawnearVehiculo", null, null);
+        var raidStrategyMethod = AccessTools.Method(typeof(RaidStrategyWorker_VehicleRaid), "SpawnearVehiculo");
         // A method that cannot be found is skipped without error, and vehicles spawned through
         // that path get no ammo.
         if (raidStrategyMethod != null)
@@ -196,7 +196,7 @@ public static class AmmoInjector
                 postfix: new HarmonyMethod(typeof(AmmoInjector), nameof(PostfixVehicleSpawner)));
         }
 
-        var incidentWorkerMethod = AccessTools.Method(typeof(IncidentWorker_VehicleRaidConfigurable), "SpawnearVehiculo", null, null);
+        var incidentWorkerMethod = AccessTools.Method(typeof(IncidentWorker_VehicleRaidConfigurable), "SpawnearVehiculo");
         if (incidentWorkerMethod != null)
         {
             harmony.Patch(incidentWorkerMethod,
