@@ -218,8 +218,7 @@ public static class AmmoInjector
         if (!ModsConfig.IsActive("CETeam.CombatExtended"))
             return;
 
-        string vehicleDefName = __result.def.defName;
-        if (VehicleAmmoByDef.TryGetValue(vehicleDefName, out var ammoPools))
+        if (VehicleAmmoByDef.TryGetValue(__result.def.defName, out var ammoPools))
         {
             foreach (var pool in ammoPools)
             {
